@@ -5,6 +5,7 @@ using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
 using System.Text.RegularExpressions;
+using ModTool;
 
 namespace BaseAssetFixer
 {
@@ -605,7 +606,7 @@ namespace BaseAssetFixer
                     if (fixfile.Contains("PaMSy") == false)
                     {
                         string basefixfilename = fixfile;
-                        string fixfile_strip = (fixfile.Split('\\')).Last();
+                        string fixfile_strip = Path.GetFileName(fixfile);
                         string target = modtool_out + "\\" + fixfile_strip;
                         XmlDocument xmlfixfile = new XmlDocument();
                         XmlDocument xmlfixfile2 = new XmlDocument();
@@ -658,7 +659,7 @@ namespace BaseAssetFixer
                     {
                         try
                         {
-                            string destination = Path.GetFullPath("..") + "\\source_xml\\" + s.Split('\\').Last();
+                            string destination = Path.GetFullPath("..") + "\\source_xml\\" + Path.GetFileName(s);
                             File.Move(s, destination);
                         }
                         catch
@@ -1312,7 +1313,7 @@ namespace BaseAssetFixer
                 if (modtool_templates == true)
                 {
                     Directory.CreateDirectory(modtool_out + "\\" + xmlAsset);
-                    File.Move(templateFileName, modtool_out + "\\" + xmlAsset + "\\" + templateFileName.Split('\\').Last());
+                    File.Move(templateFileName, modtool_out + "\\" + xmlAsset + "\\" + Path.GetFileName(templateFileName));
                 }
             }
             Console.WriteLine($"done.");

@@ -1,0 +1,2 @@
+[ModTool]
+Stand-in tag: this mod was made with the ModTool collection.
