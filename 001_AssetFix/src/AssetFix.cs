@@ -97,9 +97,9 @@ namespace AssetFix
                     XmlNode nk = n1.ParentNode.PreviousSibling;
                     if (nk.Name == "k" && nk.InnerXml.Contains(newguid))
                     {
-                        // Removes the Name node and its matching key. The two are handled as a
-                        // pair so the key list and the value list stay aligned.
-                        n1.ParentNode.RemoveChild(n1);
+                        // Removes the whole "v" entry and its matching key. The two are handled
+                        // as a pair so the key list and the value list stay aligned.
+                        n1.ParentNode.ParentNode.RemoveChild(n1.ParentNode);
                         nk.ParentNode.RemoveChild(nk);
                     }
                 }
@@ -981,7 +981,7 @@ namespace AssetFix
                         }
 
                     }
-                    else
+                    else if (cn2.NodeType == XmlNodeType.Element)
                     {
                         if (nodecount > 1)
                         {

@@ -1361,7 +1361,7 @@ namespace CreateCache
 			xTarget.Save("collection.xml");
 			// Build menus are collected from ConstructionCategory assets only. This target folder
 			// must already exist.
-			xTargetMenu.Save(@"..\editorfiles\_lGlobalBuildMenu\org\000000 BuildMenus.xml");
+			xTargetMenu.Save(@"..\EditorFiles\_lGlobalBuildMenu\org\000000 BuildMenus.xml");
 			statusOut("|Creating collection...;" + files.Length.ToString() + ";" + files.Length.ToString());
 
 

@@ -475,6 +475,8 @@ namespace WatchDog
                         // so the file name never ends in "[]".
                         if (desc.Length == 0) { desc = "name"; }
                         found.Add(guid + " [" + desc + "].xml");
+                        // The first matching node lists the asset; it is listed once.
+                        break;
                     }              
                 }
                 
