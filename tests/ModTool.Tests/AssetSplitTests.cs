@@ -168,7 +168,7 @@ namespace ModTool.Tests
                 Assert.Equal(new[] { "collection.xml" }, Directory.GetFiles(layout.Bin, "*.xml").Select(Path.GetFileName));
                 Assert.Contains("1500001 [Bakery].xml", Files(layout, "EditorFiles/_tAll"));
                 Assert.Equal(new[] { "1500010 [All Bakeries].xml" }, Files(layout, "EditorFiles/_lEffects"));
-                Assert.Equal(8, File.ReadAllText(layout.At("bin/collection.xml")).Split(new[] { "<ModOp " }, System.StringSplitOptions.None).Length - 1);
+                Assert.Equal(8, layout.Count("bin/collection.xml", "<ModOp "));
             }
         }
     }

@@ -24,7 +24,7 @@ namespace ModTool.Tests
                 {
                     File.Delete(layout.At("bin/collection.xml"));
                     Assert.Equal(1, layout.Run("CreateCache", collectionSwitch).Code);
-                    Assert.Equal(8, layout.Read("bin/collection.xml").Split(new[] { "<ModOp " }, System.StringSplitOptions.None).Length - 1);
+                    Assert.Equal(8, layout.Count("bin/collection.xml", "<ModOp "));
                     string menus = layout.Read("EditorFiles/_lGlobalBuildMenu/org/000000 BuildMenus.xml");
                     Assert.Contains("<GUID>1500030</GUID>", menus);
                     Assert.DoesNotContain("<GUID>1500001</GUID>", menus);

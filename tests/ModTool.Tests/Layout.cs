@@ -42,6 +42,9 @@ namespace ModTool.Tests
 
         public string Read(string relative) => File.ReadAllText(At(relative));
 
+        /// <summary>How often a text stands in a file of the layout.</summary>
+        public int Count(string relative, string text) => Read(relative).Split(new[] { text }, StringSplitOptions.None).Length - 1;
+
         /// <summary>The one file in a folder of the layout whose name starts with "GUID [".</summary>
         public string Asset(string folder, string guid) => File.ReadAllText(Directory.GetFiles(At(folder), guid + " [*.xml").Single());
 

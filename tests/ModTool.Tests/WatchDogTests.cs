@@ -108,7 +108,7 @@ namespace ModTool.Tests
                 using (Process process = layout.Start("WatchDog", "english"))
                 {
                     WatchDogSession.Wait(() => File.Exists(layout.At("bin/WD.ready")));
-                    Assert.Equal(8, layout.Read("bin/collection.xml").Split(new[] { "<ModOp " }, StringSplitOptions.None).Length - 1);
+                    Assert.Equal(8, layout.Count("bin/collection.xml", "<ModOp "));
 
                     File.Create(layout.At("bin/WD.exit")).Close();
                     Assert.True(process.WaitForExit(10000));
@@ -155,7 +155,7 @@ namespace ModTool.Tests
         {
             File.Delete(session.Layout.At("bin/collection.xml"));
             session.Command("create_collection");
-            Assert.Equal(12, session.Layout.Read("bin/collection.xml").Split(new[] { "<Template>" }, StringSplitOptions.None).Length - 1);
+            Assert.Equal(12, session.Layout.Count("bin/collection.xml", "<Template>"));
         }
 
         [Fact]
@@ -189,7 +189,7 @@ namespace ModTool.Tests
             session.Command("AddModToPck", source, @"..\pck.xml", "//ModOp");
             Assert.Equal(new[] { "OK" }, session.Result());
             session.Command("AddModToPck", source, @"..\pck.xml", "//ModOp");
-            Assert.Equal(1, session.Layout.Read("pck.xml").Split(new[] { "<ModOp " }, StringSplitOptions.None).Length - 1);
+            Assert.Equal(1, session.Layout.Count("pck.xml", "<ModOp "));
 
             session.Command("AddModToPck", source, @"..\pck.xml", "//Nothing");
             Assert.Equal(new[] { "ERR2" }, session.Result());
