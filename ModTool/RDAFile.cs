@@ -52,7 +52,8 @@ namespace ModTool
         /// <summary>
         /// Writes every file whose path in the archive starts with one of the ';'-separated
         /// entries of filter into outputFolder: under its bare file name with flattenPaths, else
-        /// under its path in the archive.
+        /// under its path in the archive. A file already in outputFolder is kept, so that reading
+        /// the archives from the newest down leaves each file's newest copy.
         /// </summary>
         public static void ExtractAll(string archive, string outputFolder, string filter, bool flattenPaths)
         {
@@ -62,6 +63,10 @@ namespace ModTool
                 foreach (RDAFile file in ReadDirectory(reader).Where(f => prefixes.Any(p => f.FileName.StartsWith(p))))
                 {
                     string target = Path.Combine(outputFolder, flattenPaths ? Path.GetFileName(file.FileName) : file.FileName);
+                    if (File.Exists(target))
+                    {
+                        continue;
+                    }
                     Directory.CreateDirectory(Path.GetDirectoryName(target));
                     File.WriteAllBytes(target, file.GetData(reader));
                 }

@@ -873,7 +873,7 @@ namespace AssetFix
                         XmlNode xmlfrootNode1 = xmlBaseFile.CreateElement(xmlfrootNode0.Name);
                         xmlfrootNode1.InnerText = xmlfrootNode0.InnerText;
                         XmlNode xnp = xmlbroot.SelectSingleNode(node);
-                        XmlNode xnp2 = xnp.SelectSingleNode(xmlfrootNode0.Name);
+                        XmlNode xnp2 = xnp.SelectSingleNode(splitpath[splitpath.Length - 1]);
                         xnp.ReplaceChild(xmlfrootNode1, xnp2);
                         
                     }
@@ -952,7 +952,7 @@ namespace AssetFix
         /// Appends one line to fullpath for every element that holds text, giving an XPath relative
         /// to ModOp, for example "Asset/Values/Standard/GUID". The nth same-named sibling gets
         /// "[n]", for example "Item[2]/Amount". When the indexed node is itself the leaf, its line
-        /// ends in "[n]/", and the empty segment after it is skipped by FixFile.
+        /// ends in "[n]", for example "Tag[2]".
         /// </summary>
         public static void findAllNodes(XmlNode node, string xmlfullpath)
         {
@@ -973,7 +973,7 @@ namespace AssetFix
                     {
                         if (nodecount > 1)
                         {
-                            fullpath = fullpath + xmlfullpath + "[" + nodecount.ToString() + "]/" + Environment.NewLine;
+                            fullpath = fullpath + xmlfullpath + "[" + nodecount.ToString() + "]" + Environment.NewLine;
                         }
                         else
                         {

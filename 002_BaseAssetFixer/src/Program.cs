@@ -795,7 +795,7 @@ namespace BaseAssetFixer
                             // When the leaf or its parent cannot be found, ReplaceChild or the
                             // null parent throws. The catch skips that path and leaves the base
                             // value unchanged.
-                            XmlNode targetnode = templateValue.SelectSingleNode(sourcenode.Name);
+                            XmlNode targetnode = templateValue.SelectSingleNode(nodelevels[nodelevels.Length - 1]);
                             templateValue.ReplaceChild(refreshnode, targetnode);
                         }
                         catch
@@ -1124,10 +1124,7 @@ namespace BaseAssetFixer
                     {
                         if (i > 1)
                         {
-                            // An indexed path that ends in a text node keeps a trailing "/". The
-                            // path splitting in FixFile then yields an empty last step, and the
-                            // length checks there skip it.
-                            fullpath = fullpath + xmlfullpath + "[" + i.ToString() + "]" + "/" + Environment.NewLine;
+                            fullpath = fullpath + xmlfullpath + "[" + i.ToString() + "]" + Environment.NewLine;
                         }
                         else
                         {

@@ -799,7 +799,7 @@ namespace CreateCache
 						{
 							// Everything in data except config goes to ..\modgraphics\data, where
 							// integrate resolves icon paths.
-							Copy(d.FullName, @"..\\modgraphics\\data\\" + d.Name);
+							Copy(d.FullName, @"..\\modgraphics\\data\\" + d.Name, false, force_model_copy);
 
 						}
 					}
@@ -967,10 +967,10 @@ namespace CreateCache
 
 
 
-			foreach (XmlNode n in nlist)
+			foreach (XmlNode n in nlist.Cast<XmlNode>().ToList())
 			{
 				// ich hatte mal ein fall wo zwei asset nodes existierten - habe jetzt einen klon gezogen
-					XmlNode premod = n.ParentNode.CloneNode(true).SelectSingleNode("Asset");
+					XmlNode premod = n.CloneNode(true);
 					XmlNode file;
 
 				// GUID

@@ -133,9 +133,8 @@ namespace WatchDog
             foreach (DirectoryInfo diSourceSubDir in source.GetDirectories())
             {
                 DirectoryInfo nextTargetSubDir = target.CreateSubdirectory(diSourceSubDir.Name);
-                // Subdirectories always copy with force true and verbose off, whatever the caller
-                // passed. Only files at the top level keep an existing target.
-                CopyAll(diSourceSubDir, nextTargetSubDir, false, true);
+                // Subdirectories copy with the caller's force and verbose off.
+                CopyAll(diSourceSubDir, nextTargetSubDir, false, force);
             }
         }
 
@@ -600,8 +599,10 @@ namespace WatchDog
 
                 case "create_collection":
                     CreateCollection();
+                    assets_collection.Load("collection.xml");
+                    cRoot = assets_collection.DocumentElement;
                     // CreateCollection writes nothing to WD.finish itself, so the signal is given
-                    // here. The loaded assets_collection is not reloaded.
+                    // here, after the rebuilt collection is loaded.
                     File.Create("WD.finish").Close();
                     return;
                 

@@ -123,7 +123,7 @@ namespace ModTool.Tests
             using (Layout layout = new Layout())
             {
                 layout.Run("AssetSplit", @"..\source_xml", @"..\EditorFiles\_tAll", "english", "-c");
-                File.WriteAllText(layout.At("partial.xml"), "<ModOps><ModOp GUID='1900002' Type='AddNextSibling'><Asset><BaseAssetGUID>1500001</BaseAssetGUID><Values><Standard><GUID>1900002</GUID><!-- mine --><Name>my bakery</Name></Standard><FactoryBase><CycleTime>15</CycleTime></FactoryBase></Values></Asset></ModOp></ModOps>");
+                File.WriteAllText(layout.At("partial.xml"), "<ModOps><ModOp GUID='1900002' Type='AddNextSibling'><Asset><BaseAssetGUID>1500001</BaseAssetGUID><Values><Standard><GUID>1900002</GUID><!-- mine --><Name>my bakery</Name></Standard><Building><Tag>oily</Tag><Tag>small</Tag></Building><FactoryBase><CycleTime>15</CycleTime></FactoryBase></Values></Asset></ModOp></ModOps>");
 
                 var run = layout.Run("AssetFix", @"..\partial.xml", @"..\result.xml", "english", "-c");
 
@@ -134,6 +134,7 @@ namespace ModTool.Tests
                 Assert.Equal("FactoryBuilding7", document.SelectSingleNode("//Asset/Template").InnerText);
                 Assert.Equal("15", document.SelectSingleNode("//FactoryBase/CycleTime").InnerText);
                 Assert.Equal("90", document.SelectSingleNode("//Building/BuildModeRandomRotation").InnerText);
+                Assert.Equal(new[] { "oily", "small" }, document.SelectNodes("//Building/Tag").Cast<XmlNode>().Select(n => n.InnerText));
                 Assert.Equal(new[] { "1010017", "1010196" }, document.SelectNodes("//Cost/Costs/Item/Ingredient").Cast<XmlNode>().Select(n => n.InnerText));
                 Assert.Null(document.SelectSingleNode("//VectorElement"));
                 Assert.Null(document.SelectSingleNode("//BaseAssetGUID"));

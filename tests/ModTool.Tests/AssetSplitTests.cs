@@ -1,5 +1,7 @@
 using System.IO;
 using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
 using Xunit;
 
 namespace ModTool.Tests
@@ -39,6 +41,8 @@ namespace ModTool.Tests
         {
             using (Layout layout = new Layout())
             {
+                string source = layout.At("source_xml/assets.xml");
+                File.WriteAllText(source, new Regex("</ProductCategory>").Replace(File.ReadAllText(source), "</ProductCategory><Tag>oily</Tag><Tag>small</Tag>", 1));
                 Assert.Equal(1, layout.Run("AssetSplit", @"..\source_xml", Out, "english").Code);
 
                 Assert.Equal(new[] { "1010017 [Grain].xml", "1010196 [Flour].xml", "1010205 [Bread].xml", "1500001 [Bakery].xml", "1500010 [All Bakeries].xml", "1500020 [Master Baker].xml", "1500021 [Stone Oven].xml", "1500030 [Bakery Menu].xml" }, Files(layout, "EditorFiles/_tAll"));
@@ -50,6 +54,7 @@ namespace ModTool.Tests
                 Assert.Contains("<Amount>20</Amount>\n              <Ingredient>1010196</Ingredient>", bakery.Replace("\r", ""));
                 Assert.DoesNotContain("VectorElement", bakery);
                 Assert.DoesNotContain("<!--", bakery);
+                Assert.Contains("<Tag>oily</Tag>\n          <Tag>small</Tag>", layout.Asset("EditorFiles/_tAll", "1010017").Replace("\r", ""));
                 Assert.DoesNotContain("BuildModeRandomRotation", layout.Asset("EditorFiles/_tAll", "1500030"));
                 Assert.True(File.Exists(layout.At("bin/used_templates.txt")));
                 Assert.False(File.Exists(layout.At("bin/fixer.txt")));
@@ -154,8 +159,10 @@ namespace ModTool.Tests
             {
                 (string, byte[]) Packed(string archivePath) =>
                     (archivePath, File.ReadAllBytes(layout.At("source_xml/" + Path.GetFileName(archivePath))));
+                byte[] assets = File.ReadAllBytes(layout.At("source_xml/assets.xml"));
+                RdaArchive.Write(layout.At("game/maindata/data1.rda"), (1u, new[] { Packed("data/config/export/main/asset/assets.xml") }));
                 RdaArchive.Write(layout.At("game/maindata/data0.rda"),
-                    (1u, new[] { Packed("data/config/export/main/asset/assets.xml"), Packed("data/config/export/main/asset/properties.xml"), Packed("data/config/export/main/asset/templates.xml") }),
+                    (1u, new[] { ("data/config/export/main/asset/assets.xml", Encoding.UTF8.GetBytes("<AssetList />")), Packed("data/config/export/main/asset/properties.xml"), Packed("data/config/export/main/asset/templates.xml") }),
                     (5u, new[] { Packed("data/config/gui/texts_english.xml"), Packed("data/config/gui/texts_german.xml") }));
                 foreach (string file in Directory.GetFiles(layout.At("source_xml")))
                 {
@@ -165,6 +172,7 @@ namespace ModTool.Tests
                 layout.Run("AssetSplit", @"..\game", Out, "english", "-m");
 
                 Assert.Equal(new[] { "assets.xml", "properties.xml", "templates.xml", "texts_english.xml", "texts_german.xml" }, Files(layout, "source_xml"));
+                Assert.Equal(assets, File.ReadAllBytes(layout.At("source_xml/assets.xml")));
                 Assert.Equal(new[] { "collection.xml" }, Directory.GetFiles(layout.Bin, "*.xml").Select(Path.GetFileName));
                 Assert.Contains("1500001 [Bakery].xml", Files(layout, "EditorFiles/_tAll"));
                 Assert.Equal(new[] { "1500010 [All Bakeries].xml" }, Files(layout, "EditorFiles/_lEffects"));

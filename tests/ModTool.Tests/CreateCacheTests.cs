@@ -48,6 +48,8 @@ namespace ModTool.Tests
         {
             using (Layout layout = Split())
             {
+                string works = layout.At("game/mods/[Factory] Stub Works/data/config/export/main/asset/assets.xml");
+                File.WriteAllText(works, File.ReadAllText(works).Replace("</Asset>", "</Asset><Asset><Template>Product</Template><Values><Standard><GUID>1900003</GUID><IconFilename>data/graphics/icons/icon_malt.png</IconFilename></Standard></Values></Asset>"));
                 Assert.Equal(0, layout.Run("CreateCache", "english", @"..\game", "-f").Code);
 
                 string mill = layout.Asset("EditorFiles/_tAll", "1900001");
@@ -65,7 +67,9 @@ namespace ModTool.Tests
                 Assert.Contains("1500001->Bakery", Cache(layout, "models"));
                 Assert.Contains("1500001->Moderate", Cache(layout, "regions"));
                 Assert.Contains("1900100", Cache(layout, "guids"));
+                Assert.Contains("1900003", Cache(layout, "guids"));
                 Assert.Contains(Cache(layout, "icons"), l => l.StartsWith("1900001->") && l.EndsWith(@"\modgraphics\data\graphics\icons\icon_mill.png"));
+                Assert.Contains(Cache(layout, "icons"), l => l.StartsWith("1900003->") && l.EndsWith(@"\icon_malt.png"));
                 Assert.DoesNotContain("1500002->Large Bakery", Cache(layout, "texts_original"));
                 Assert.Contains("1500200->Food", Cache(layout, "texts_original"));
                 Assert.Equal("|Reading text objects...;0;10", layout.Read("bin/cc.txt"));
@@ -79,14 +83,19 @@ namespace ModTool.Tests
             using (Layout layout = Split())
             {
                 string copied = layout.At("modgraphics/data/graphics/buildings/mill/mill.cfg");
+                string direct = layout.At("modgraphics/data/graphics/palette.cfg");
                 Directory.CreateDirectory(Path.GetDirectoryName(copied));
                 File.WriteAllText(copied, "old");
+                File.WriteAllText(direct, "old");
+                File.WriteAllText(layout.At("game/mods/[Factory] Stub Works/data/graphics/palette.cfg"), "new");
 
                 layout.Run("CreateCache", "english", @"..\game");
                 Assert.Equal("old", File.ReadAllText(copied));
+                Assert.Equal("old", File.ReadAllText(direct));
 
                 layout.Run("CreateCache", "english", @"..\game", "-f");
                 Assert.NotEqual("old", File.ReadAllText(copied));
+                Assert.Equal("new", File.ReadAllText(direct));
             }
         }
 

@@ -153,9 +153,12 @@ namespace ModTool.Tests
         [Fact]
         public void CreateCollectionRebuildsCollectionXml()
         {
+            File.WriteAllText(session.Layout.At("EditorFiles/_tAll/1000001 [Yeast].xml"), "<ModOps><ModOp><Asset><Template>Product</Template><Values><Standard><GUID>1000001</GUID></Standard></Values></Asset></ModOp></ModOps>");
             File.Delete(session.Layout.At("bin/collection.xml"));
             session.Command("create_collection");
-            Assert.Equal(12, session.Layout.Count("bin/collection.xml", "<Template>"));
+            Assert.Equal(13, session.Layout.Count("bin/collection.xml", "<Template>"));
+            session.Command(";Product", "Values/Standard/GUID", "1000001", "is equal to");
+            Assert.Equal(new[] { "1000001 [name].xml" }, session.Result());
         }
 
         [Fact]
@@ -169,6 +172,11 @@ namespace ModTool.Tests
         [Fact]
         public void ComposeMergesTheListedModsIntoOnePackage()
         {
+            foreach (var (mod, palette) in new[] { ("[Factory] Stub Works", "works"), ("[Product] Stub Goods", "goods") })
+            {
+                Directory.CreateDirectory(session.Layout.At("new_mods/" + mod + "/data/graphics/shared"));
+                File.WriteAllText(session.Layout.At("new_mods/" + mod + "/data/graphics/shared/palette.cfg"), palette);
+            }
             session.Command("compose", @"..\package", "[Factory] Stub Works*Works", "[Product] Stub Goods*Goods");
             Assert.Equal(new[] { "[Factory] Stub Works*Works", "[Product] Stub Goods*Goods" }, session.Result());
             string assets = session.Layout.Read("package/data/config/export/main/asset/assets.xml");
@@ -178,6 +186,7 @@ namespace ModTool.Tests
             Assert.Contains("Malt", texts);
             Assert.DoesNotContain("<ModOp ", session.Layout.Read("package/data/config/gui/texts_german.xml"));
             Assert.True(File.Exists(session.Layout.At("package/data/graphics/buildings/mill/mill.cfg")));
+            Assert.Equal("works", session.Layout.Read("package/data/graphics/shared/palette.cfg"));
             Assert.Equal(new[] { "[Factory] Stub Works (Works)", "[Product] Stub Goods (Goods)" }, File.ReadAllLines(session.Layout.At("package/package_info.txt")));
             Assert.True(File.Exists(session.Layout.At("package/modtool.tag")));
         }
