@@ -48,8 +48,11 @@ namespace ModTool.Tests
         {
             using (Layout layout = Split())
             {
-                string works = layout.At("game/mods/[Factory] Stub Works/data/config/export/main/asset/assets.xml");
-                File.WriteAllText(works, File.ReadAllText(works).Replace("</Asset>", "</Asset><Asset><Template>Product</Template><Values><Standard><GUID>1900003</GUID><IconFilename>data/graphics/icons/icon_malt.png</IconFilename></Standard></Values></Asset>"));
+                foreach (var (mod, guid) in new[] { ("[Factory] Stub Works", "1900003"), ("[Product] Stub Goods", "1900101") })
+                {
+                    string assets = layout.At("game/mods/" + mod + "/data/config/export/main/asset/assets.xml");
+                    File.WriteAllText(assets, File.ReadAllText(assets).Replace("</Asset>", "</Asset><Asset><Template>Product</Template><Values><Standard><GUID>" + guid + "</GUID><IconFilename>icon_" + guid + ".png</IconFilename></Standard></Values></Asset>"));
+                }
                 Assert.Equal(0, layout.Run("CreateCache", "english", @"..\game", "-f").Code);
 
                 string mill = layout.Asset("EditorFiles/_tAll", "1900001");
@@ -67,9 +70,12 @@ namespace ModTool.Tests
                 Assert.Contains("1500001->Bakery", Cache(layout, "models"));
                 Assert.Contains("1500001->Moderate", Cache(layout, "regions"));
                 Assert.Contains("1900100", Cache(layout, "guids"));
-                Assert.Contains("1900003", Cache(layout, "guids"));
                 Assert.Contains(Cache(layout, "icons"), l => l.StartsWith("1900001->") && l.EndsWith(@"\modgraphics\data\graphics\icons\icon_mill.png"));
-                Assert.Contains(Cache(layout, "icons"), l => l.StartsWith("1900003->") && l.EndsWith(@"\icon_malt.png"));
+                foreach (string guid in new[] { "1900003", "1900101" })
+                {
+                    Assert.Contains(guid, Cache(layout, "guids"));
+                    Assert.Contains(Cache(layout, "icons"), l => l.StartsWith(guid + "->") && l.EndsWith(@"\icon_" + guid + ".png"));
+                }
                 Assert.DoesNotContain("1500002->Large Bakery", Cache(layout, "texts_original"));
                 Assert.Contains("1500200->Food", Cache(layout, "texts_original"));
                 Assert.Equal("|Reading text objects...;0;10", layout.Read("bin/cc.txt"));

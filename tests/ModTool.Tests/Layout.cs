@@ -68,13 +68,13 @@ namespace ModTool.Tests
             using (Process process = Start(program, args))
             {
                 var error = process.StandardError.ReadToEndAsync();
-                string output = process.StandardOutput.ReadToEnd();
+                var output = process.StandardOutput.ReadToEndAsync();
                 if (!process.WaitForExit(120000))
                 {
                     process.Kill();
                     throw new TimeoutException(program + " did not end");
                 }
-                return (process.ExitCode, output + error.Result);
+                return (process.ExitCode, output.Result + error.Result);
             }
         }
 
