@@ -566,7 +566,7 @@ namespace AssetFix
                 readSplines(args[2]);
                 System.Environment.Exit(1);
             }
-            else if (args.Length == 3 && args[1].Equals("-l"))
+            else if (args.Length == 3 && args[1].Equals("-n"))
             {
                 AnnoMods = args[0];
                 countSplines(args[2]);
@@ -585,8 +585,8 @@ namespace AssetFix
 
 
             // Asset-fix mode: args[0] is the partial asset, args[1] is the output file and args[2]
-            // picks texts_<lang>.xml. "-c" may appear anywhere in args.
-            modtool_language = "texts_" + args[2] + ".xml";
+            // picks texts_<lang>.xml, or no texts with "none". "-c" may appear anywhere in args.
+            modtool_language = args[2].Equals("none") ? "none" : "texts_" + args[2] + ".xml";
             modtool_comments = Enumerable.Contains(args, "-c");
             string templates = @"..\res\used_templates.txt";
             string xml = "<ModOps></ModOps>";
@@ -751,7 +751,7 @@ namespace AssetFix
             // formatXML exits with code 2.
             formatXML(targetFile);
 
-            System.Environment.Exit(1);
+            System.Environment.Exit(0);
         }
 
 
@@ -1058,7 +1058,10 @@ namespace AssetFix
                                 compareasset = compareasset.Replace("<", string.Empty);
                                 compareasset = compareasset.Replace(">", string.Empty);
                                 compareasset = compareasset.Replace("!", string.Empty);
-                                compareasset = compareasset.Replace("--", "-");
+                                while (compareasset.Contains("--"))
+                                {
+                                    compareasset = compareasset.Replace("--", "-");
+                                }
                                 
                                 if (compareasset.Length > 128)
                                 {

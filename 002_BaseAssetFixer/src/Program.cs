@@ -340,8 +340,8 @@ namespace BaseAssetFixer
             }
 
             // The language argument becomes a file name, e.g. "italian" gives "texts_italian.xml".
-            // The "none" comparisons later compare this full file name, not the raw argument.
-            modtool_language = "texts_" + args[2] + ".xml";
+            // "none" stays "none", so the later comparisons skip the texts.
+            modtool_language = args[2].Equals("none") ? "none" : "texts_" + args[2] + ".xml";
 
             modtool_modtool = args.Contains("-m");
             modtool_comments = args.Contains("-c");
@@ -434,10 +434,11 @@ namespace BaseAssetFixer
 
             // If the root already holds the three XML files, they are read in place. Otherwise an
             // existing directory is treated as a game install and extracted from its RDA archives
-            // into the working directory, which then becomes the source folder.
+            // into the working directory, which then becomes the source folder. With "none", the
+            // texts file is not needed.
             if (!File.Exists($"{modtool_root}\\assets.xml") ||
                 !File.Exists($"{modtool_root}\\properties.xml") ||
-                !File.Exists($"{modtool_root}\\{modtool_language}"))
+                (!modtool_language.Equals("none") && !File.Exists($"{modtool_root}\\{modtool_language}")))
 
             {
                 if (Directory.Exists($"{modtool_root}"))
@@ -672,7 +673,7 @@ namespace BaseAssetFixer
             }
             // Removes the progress file now that all passes are done.
             File.Delete("fixer.txt");
-            Environment.Exit(1);
+            Environment.Exit(0);
         }
 
 
@@ -1214,7 +1215,10 @@ namespace BaseAssetFixer
                                 comment = comment.Replace("!", string.Empty);
                                 // An XML comment must not contain "--". The space padding below
                                 // also keeps the text from ending in "-".
-                                comment = comment.Replace("--", "-");
+                                while (comment.Contains("--"))
+                                {
+                                    comment = comment.Replace("--", "-");
+                                }
                                 
                                 // Long texts are cut to 128 characters and marked with "...", e.g.
                                 // 200 characters become " " + 128 characters + "... ".

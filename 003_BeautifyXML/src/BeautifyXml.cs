@@ -148,7 +148,7 @@ namespace BeautifyXML
             xmlDoc.Load(xmlFile);
 
             // remove existing comments (except author comments)
-            foreach (XmlNode xd in xmlDoc.SelectNodes("//comment()"))
+            foreach (XmlNode xd in xmlDoc.SelectNodes("//comment()").Cast<XmlNode>().ToList())
             {
                 // Comments holding "Author:" or "Autor:" survive, so rerunning with -c replaces
                 // only the generated comments instead of stacking them.
@@ -190,10 +190,11 @@ namespace BeautifyXML
                         Comment = Comment.Replace("<", string.Empty);
                         Comment = Comment.Replace(">", string.Empty);
                         Comment = Comment.Replace("!", string.Empty);
-                        // A comment may not contain "--"; one pass turns "--" into "-", but "---"
-                        // becomes "--", which CreateComment then rejects and the catch below
-                        // prints.
-                        Comment = Comment.Replace("--", "-");
+                        // A comment may not contain "--", so each run of hyphens becomes one.
+                        while (Comment.Contains("--"))
+                        {
+                            Comment = Comment.Replace("--", "-");
+                        }
 
                         if (Comment.Length > 128) 
                         {

@@ -715,7 +715,11 @@ namespace CreateCache
 			foreach (string file in files)
 			{
 				
-				xOrig.Load(file);
+				try
+				{
+					xOrig.Load(file);
+				}
+				catch { continue; }
 				integrate(xOrig,false);
 				i++;
 			}
@@ -1077,9 +1081,9 @@ namespace CreateCache
 
 						if (outCacheDict.ContainsKey(file.InnerText))
 						{
-							// Contains works on the joined string, so a GUID that is a substring
-							// of one already listed, e.g. "123" inside "1234", is not added.
-							if (!outCacheDict[file.InnerText].Contains(guid))
+							// The joined string is split, so "123" is added even when "1234"
+							// is already listed.
+							if (!outCacheDict[file.InnerText].Split(';').Contains(guid))
 							{
 								outCacheDict[file.InnerText] += ";" + guid;
 							}
@@ -1098,7 +1102,7 @@ namespace CreateCache
 					{
 						if (inCacheDict.ContainsKey(guid))
 						{
-							if (!inCacheDict[guid].Contains(file.InnerText))
+							if (!inCacheDict[guid].Split(';').Contains(file.InnerText))
 							{
 								inCacheDict[guid] += ";" + file.InnerText;
 							}
@@ -1112,7 +1116,7 @@ namespace CreateCache
 					{
 						if (inCacheDict.ContainsKey(guid))
 						{
-							if (!inCacheDict[guid].Contains(file.InnerText))
+							if (!inCacheDict[guid].Split(';').Contains(file.InnerText))
 							{
 								inCacheDict[guid] += ";" + file.InnerText;
 							}
@@ -1283,9 +1287,12 @@ namespace CreateCache
 				//specific file for tmg
 				if (filepath != "")
 				{
-					// This save has no try, so an exception here leaves the loop through the outer
-					// catch and drops the rest of the document's assets.
-					xTarget.Save(filepath + filename);
+					// A failed save prints the file name, and the document's other assets go on.
+					try
+					{
+						xTarget.Save(filepath + filename);
+					}
+					catch { Console.WriteLine(filename); }
 				}
 
 				try

@@ -197,11 +197,13 @@ namespace WatchDog
             XmlNodeList nodeList = null;
             try
             {
-                // A malformed XPath throws here. The method then returns without writing WD.result
-                // or WD.finish.
+                // A malformed XPath throws here. The method then writes an empty WD.result and
+                // WD.finish, so the caller stops waiting.
                 nodeList = root.SelectNodes(xpath);
             } catch {
                 Console.WriteLine("Not a valid XPath string: " + xpath);
+                File.WriteAllLines("WD.result", results);
+                File.Create("WD.finish").Close();
                 return;
             }
             Console.WriteLine(xpath);

@@ -108,12 +108,14 @@ namespace ModTool.Tests
         }
 
         [Fact]
-        public void ListSwitchWritesTheSelectedPointsToSplinesTxt()
+        public void ListAndCountSwitchesWriteTheSelectedPoints()
         {
             using (Layout layout = new Layout())
             {
                 layout.Run("AssetFix", Mods, "-l", "//SplineData/v[Name='180025_180023']/ControlPoints/i");
                 Assert.Equal(new[] { "30|40", "10|20" }, File.ReadAllLines(layout.At("bin/splines.txt")));
+                layout.Run("AssetFix", Mods, "-n", "//SplineData/v[Name='180025_180023']/ControlPoints/i");
+                Assert.Equal(new[] { "230|40", "10|20" }, File.ReadAllLines(layout.At("bin/splines_count.txt")));
             }
         }
 
@@ -122,6 +124,7 @@ namespace ModTool.Tests
         {
             using (Layout layout = new Layout())
             {
+                File.WriteAllText(layout.At("source_xml/texts_english.xml"), layout.Read("source_xml/texts_english.xml").Replace("<Text>Flour</Text>", "<Text>Flour---fine</Text>"));
                 layout.Run("AssetSplit", @"..\source_xml", @"..\EditorFiles\_tAll", "english", "-c");
                 File.WriteAllText(layout.At("partial.xml"), "<ModOps><ModOp GUID='1900002' Type='AddNextSibling'><Asset><BaseAssetGUID>1500001</BaseAssetGUID><Values><Standard><GUID>1900002</GUID><!-- mine --><Name>my bakery</Name></Standard><Building><Tag>oily</Tag><Tag>small</Tag></Building><FactoryBase><CycleTime>15</CycleTime></FactoryBase></Values></Asset></ModOp></ModOps>");
 
@@ -138,7 +141,9 @@ namespace ModTool.Tests
                 Assert.Equal(new[] { "1010017", "1010196" }, document.SelectNodes("//Cost/Costs/Item/Ingredient").Cast<XmlNode>().Select(n => n.InnerText));
                 Assert.Null(document.SelectSingleNode("//VectorElement"));
                 Assert.Null(document.SelectSingleNode("//BaseAssetGUID"));
-                Assert.Contains("<Product>1010196</Product>\n              <!-- Flour -->", result);
+                Assert.Contains("<Product>1010196</Product>\n              <!-- Flour-fine -->", result);
+                Assert.Contains("formatting assets...done.", layout.Run("AssetFix", @"..\partial.xml", @"..\plain.xml", "none").Output);
+                Assert.DoesNotContain("<!-- Flour", layout.Read("plain.xml"));
             }
         }
 

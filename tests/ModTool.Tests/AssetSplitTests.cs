@@ -43,7 +43,7 @@ namespace ModTool.Tests
             {
                 string source = layout.At("source_xml/assets.xml");
                 File.WriteAllText(source, new Regex("</ProductCategory>").Replace(File.ReadAllText(source), "</ProductCategory><Tag>oily</Tag><Tag>small</Tag>", 1));
-                Assert.Equal(1, layout.Run("AssetSplit", @"..\source_xml", Out, "english").Code);
+                Assert.Equal(0, layout.Run("AssetSplit", @"..\source_xml", Out, "english").Code);
 
                 Assert.Equal(new[] { "1010017 [Grain].xml", "1010196 [Flour].xml", "1010205 [Bread].xml", "1500001 [Bakery].xml", "1500010 [All Bakeries].xml", "1500020 [Master Baker].xml", "1500021 [Stone Oven].xml", "1500030 [Bakery Menu].xml" }, Files(layout, "EditorFiles/_tAll"));
                 Assert.Equal(new[] { "1500002 [Large Bakery].xml" }, Files(layout, "EditorFiles/_tAll/BaseAssetGUID"));
@@ -66,10 +66,11 @@ namespace ModTool.Tests
         {
             using (Layout layout = new Layout())
             {
+                File.WriteAllText(layout.At("source_xml/texts_english.xml"), layout.Read("source_xml/texts_english.xml").Replace("<Text>Bread</Text>", "<Text>Bread---fresh</Text>"));
                 layout.Run("AssetSplit", @"..\source_xml", Out, "english", "-c");
                 string bakery = layout.Asset("EditorFiles/_tAll", "1500001").Replace("\r", "");
                 Assert.Contains("<GUID>1500001</GUID>\n          <!-- Bakery -->", bakery);
-                Assert.Contains("<Product>1010205</Product>\n              <!-- Bread -->", bakery);
+                Assert.Contains("<Product>1010205</Product>\n              <!-- Bread-fresh -->", bakery);
             }
         }
 

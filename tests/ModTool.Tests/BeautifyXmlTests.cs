@@ -37,12 +37,13 @@ namespace ModTool.Tests
         {
             using (Layout layout = new Layout())
             {
+                File.WriteAllText(layout.At("source_xml/texts_german.xml"), layout.Read("source_xml/texts_german.xml").Replace("<Text>Mehl</Text>", "<Text>Mehl---fein</Text>"));
                 File.WriteAllText(layout.At("in.xml"), "<ModOps><!-- Author: Me --><!-- old --><Asset><GUID>1500001</GUID><Name>1500001</Name><Product>1010196</Product><Product>42</Product></Asset></ModOps>");
 
                 Assert.Equal(0, layout.Run("BeautifyXML", @"..\in.xml", @"-d:..\out.xml", "-c").Code);
 
                 string result = layout.Read("out.xml").Replace("\r", "").Replace("\n", "").Replace("  ", "");
-                Assert.Equal("<ModOps><!-- Author: Me --><Asset><GUID>1500001</GUID><!-- B\u00e4ckerei --><Name>1500001</Name><Product>1010196</Product><!-- Mehl --><Product>42</Product></Asset></ModOps>", result);
+                Assert.Equal("<ModOps><!-- Author: Me --><Asset><GUID>1500001</GUID><!-- B\u00e4ckerei --><Name>1500001</Name><Product>1010196</Product><!-- Mehl-fein --><Product>42</Product></Asset></ModOps>", result);
             }
         }
 

@@ -138,6 +138,8 @@ namespace ModTool.Tests
         {
             session.Command("show_all", "//Asset[Template='Product']/Values/Product/ProductCategory");
             Assert.Equal(new[] { "0", "1500200" }, session.Result().OrderBy(v => v));
+            session.Command("show_all", "//Asset[");
+            Assert.Empty(session.Result());
         }
 
         [Fact]
