@@ -715,11 +715,7 @@ namespace CreateCache
 			foreach (string file in files)
 			{
 				
-				try
-				{
-					xOrig.Load(file);
-				}
-				catch { continue; }
+				xOrig.Load(file);
 				integrate(xOrig,false);
 				i++;
 			}
