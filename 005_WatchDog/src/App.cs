@@ -392,7 +392,17 @@ namespace WatchDog
                 // outside the try.
                 string guid = node.SelectSingleNode("Values/Standard/GUID").InnerText;
                 Console.WriteLine(guid);
-                XmlNodeList nodeList2 = node.SelectNodes(xpath);
+                XmlNodeList nodeList2;
+                try
+                {
+                    // A malformed XPath answers with an empty WD.result, as in ShowAll.
+                    nodeList2 = node.SelectNodes(xpath);
+                } catch {
+                    Console.WriteLine("Not a valid XPath string: " + xpath);
+                    File.WriteAllLines("WD.result", found);
+                    File.Create("WD.finish").Close();
+                    return;
+                }
                 addThis = false;
                 foreach (XmlNode node2 in nodeList2)
                 {

@@ -134,11 +134,13 @@ namespace ModTool.Tests
         }
 
         [Fact]
-        public void ShowAllListsTheDistinctValues()
+        public void ShowAllListsTheDistinctValuesAndAMalformedXPathAnswersEmpty()
         {
             session.Command("show_all", "//Asset[Template='Product']/Values/Product/ProductCategory");
             Assert.Equal(new[] { "0", "1500200" }, session.Result().OrderBy(v => v));
             session.Command("show_all", "//Asset[");
+            Assert.Empty(session.Result());
+            session.Command("*", "Values/Standard[", "x", "contains");
             Assert.Empty(session.Result());
         }
 
