@@ -51,7 +51,7 @@ namespace WatchDog
         /// least one of the given GUIDs as an effect target. Each file is counted at most once.
         /// </summary>
         public static string[] FindByTarget(string[] targets) {
-            List<string> PD_new = new List<string>();
+            List<string> modnames = new List<string>();
             var directory = new DirectoryInfo("..\\EditorFiles\\_lEffects");
             foreach (var file in directory.GetFiles("*.xml")) {
                 string modname = file.Name.Split(' ').First();
@@ -62,12 +62,12 @@ namespace WatchDog
                     // The break stops at the first matching target, so a file never adds its name
                     // twice.
                     if (targets.Contains(node.InnerText)) {
-                        PD_new.Add(modname);
+                        modnames.Add(modname);
                         break;
                     }
                 }
             }
-            return PD_new.ToArray();
+            return modnames.ToArray();
         }
 
         /// <summary>
@@ -218,8 +218,7 @@ namespace WatchDog
                     results.Add(node.InnerText);
                 }
             }
-            string[] PD_complete = results.ToArray();
-            File.WriteAllLines("WD.result", PD_complete);
+            File.WriteAllLines("WD.result", results);
             File.Create("WD.finish").Close();
             Console.WriteLine("Done showing values.");
         }
@@ -231,8 +230,7 @@ namespace WatchDog
         public static void Compose(string[] cmd)
         {
             cmd = cmd.Skip(1).ToArray();
-            string mode = cmd[0];
-            string gui_subpath = @"\data\config\export\main\asset\assets.xml";
+            string assets_subpath = @"\data\config\export\main\asset\assets.xml";
             List<string> translation_files = new List<string>();
             translation_files.Add("texts_english.xml");
             translation_files.Add("texts_german.xml");
@@ -246,10 +244,9 @@ namespace WatchDog
             translation_files.Add("texts_spanish.xml");
             translation_files.Add("texts_taiwanese.xml");
 
-            // The same argument serves as both mode and foldername. The folder is deleted and
-            // rebuilt on every run.
+            // The folder is deleted and rebuilt on every run.
             string foldername = cmd[0];
-            string[] PD_mods = cmd.Skip(1).ToArray();
+            string[] mods = cmd.Skip(1).ToArray();
 
             try
             {
@@ -280,14 +277,14 @@ namespace WatchDog
             File.AppendAllText(foldername + @"\modtool.tag", "[ModTool]" + Environment.NewLine + "MOD package");
 
 
-            foreach ( string mod in PD_mods )
+            foreach ( string mod in mods )
             {
                 string[] ModSplit = mod.Split('*');
                 // Entries without exactly one '*' are skipped completely. They add no files,
                 // assets, texts or lines in package_dir.txt.
                 if (ModSplit.Length == 2)
                 {
-                    string modpath = @"..\new_mods\" + ModSplit[0] + gui_subpath;
+                    string modpath = @"..\new_mods\" + ModSplit[0] + assets_subpath;
                     Console.WriteLine(modpath);
                     //copy assets:
                     var dataFolder = new DirectoryInfo(@"..\new_mods\" + ModSplit[0] + @"\data");
@@ -338,9 +335,9 @@ namespace WatchDog
                     }
                 }
             }
-                docNew.Save(foldername + gui_subpath);
-                Console.WriteLine(mode);
-                File.WriteAllLines("WD.result", PD_mods);
+                docNew.Save(foldername + assets_subpath);
+                Console.WriteLine(foldername);
+                File.WriteAllLines("WD.result", mods);
                 File.Create("WD.finish").Close();
                 Console.WriteLine("Done composing.");
         }
@@ -493,8 +490,7 @@ namespace WatchDog
                 
             }
 
-            string[] PD_final = found.ToArray();
-            File.WriteAllLines("WD.result", PD_final);
+            File.WriteAllLines("WD.result", found);
             File.Create("WD.finish").Close();
         }
 
@@ -509,16 +505,15 @@ namespace WatchDog
         }
 
         /// <summary>
-        /// After the command word, cmd holds a source file, a target file and an XPath. The
-        /// variable named date is used only as that XPath. The node it selects is copied into the
-        /// target, replacing a node at the same path.
+        /// After the command word, cmd holds a source file, a target file and an XPath. The node
+        /// it selects is copied into the target, replacing a node at the same path.
         /// </summary>
         public static void AddModToPck(string[] cmd)
         {
             cmd = cmd.Skip(1).ToArray();
             string inmod = cmd[0];
             string outmod = cmd[1];
-            string date = cmd[2];
+            string xpath = cmd[2];
             XmlDocument mainmod = new XmlDocument();
             XmlDocument mod = new XmlDocument();
             try
@@ -548,14 +543,14 @@ namespace WatchDog
             }
  
             XmlNode nodeRoot = mod.DocumentElement;
-            XmlNode import = mainmod.SelectSingleNode(date);
+            XmlNode import = mainmod.SelectSingleNode(xpath);
             if (import == null)
             {
                 File.WriteAllText("WD.result", "ERR2");
                 File.Create("WD.finish").Close();
                 return;
             }
-            XmlNode delete = mod.SelectSingleNode(date);
+            XmlNode delete = mod.SelectSingleNode(xpath);
             if (delete != null)
             {
                 // RemoveChild on the root works only if the old node is a direct child of ModOps.
@@ -657,13 +652,13 @@ namespace WatchDog
                     // Items that target the given GUIDs directly go to WD.result2. Items that
                     // target the name of an effect file found by FindByTarget go to WD.result1.
                     cmd = cmd.Skip(1).ToArray();
-                    string[] PD_new = FindByTarget(cmd);
+                    string[] modnames = FindByTarget(cmd);
                     List<string> extra_targets = new List<string>();
                     foreach (string target in cmd)
                     {
                         extra_targets.Add(target);
                     }
-                    foreach (string target in PD_new)
+                    foreach (string target in modnames)
                     {
                         extra_targets.Add(target);
                     }
@@ -689,10 +684,8 @@ namespace WatchDog
                             }
                         }
                     }
-                    string[] PD_final1 = found.ToArray();
-                    string[] PD_final2 = targeting.ToArray();
-                    File.WriteAllLines("WD.result1", PD_final1);
-                    File.WriteAllLines("WD.result2", PD_final2);
+                    File.WriteAllLines("WD.result1", found);
+                    File.WriteAllLines("WD.result2", targeting);
                     File.Create("WD.finish").Close();
                     Console.WriteLine("done");
                     return;
@@ -742,94 +735,94 @@ namespace WatchDog
         static void replaceSplines()
         {
             XmlDocument mapFile = new XmlDocument();
-            XmlDocument mapCopy = new XmlDocument();
+            XmlDocument pointTemplate = new XmlDocument();
 
-            string[] cmdParams = File.ReadAllLines("splines.txt");
-            string[] initParam = cmdParams[0].Split(';');
-            string param1 = initParam[0];
-            string param2 = initParam[1];
-            string param3 = initParam[2];
+            string[] lines = File.ReadAllLines("splines.txt");
+            string[] header = lines[0].Split(';');
+            string fromGuid = header[0];
+            string toGuid = header[1];
+            string swapFlag = header[2];
 
             mapFile.Load(AnnoMods + @"\[Map] 000\data\graphics\ui\3d_objects\world_map\world_map_01.xml");
             XmlNode mapRoot = mapFile.DocumentElement;
 
             // Template for one point. Each point is a clone of it whose inner XML is replaced.
-            mapCopy.LoadXml("<i><x></x><y></y><z></z></i>");
-            XmlNode nodeRoot = mapCopy.DocumentElement;
+            pointTemplate.LoadXml("<i><x></x><y></y><z></z></i>");
+            XmlNode pointRoot = pointTemplate.DocumentElement;
 
-            XmlNodeList xList;
-            XmlNode nodeList;
-            XmlNode newXnode;
+            XmlNodeList oldPoints;
+            XmlNode pointsNode;
+            XmlNode newPoint;
 
-            xList = mapRoot.SelectNodes("//SplineData/v[Name='" + param1 + "_" + param2 + "']/ControlPoints/i");
+            oldPoints = mapRoot.SelectNodes("//SplineData/v[Name='" + fromGuid + "_" + toGuid + "']/ControlPoints/i");
             // Old points are removed before new ones are appended, so the spline ends up holding
             // exactly the points from the file.
-            foreach (XmlNode _node in xList)
+            foreach (XmlNode oldPoint in oldPoints)
             {
-                _node.ParentNode.RemoveChild(_node);
+                oldPoint.ParentNode.RemoveChild(oldPoint);
             }
-            nodeList = mapRoot.SelectSingleNode("//SplineData/v[Name='" + param1 + "_" + param2 + "']/ControlPoints");
-            for (int i = 1; i < cmdParams.Length; i++)
+            pointsNode = mapRoot.SelectSingleNode("//SplineData/v[Name='" + fromGuid + "_" + toGuid + "']/ControlPoints");
+            for (int i = 1; i < lines.Length; i++)
             {
-                string[] _parmList = cmdParams[i].Split(';');
-                string _param1 = _parmList[0];
-                string _param2 = _parmList[1];
-                string _param3 = _parmList[2];
-                newXnode = nodeRoot.Clone();
-                newXnode.InnerXml = "<x>" + _param1 + "</x><y>" + _param2 + "</y><z>" + _param3 + "</z>";
-                nodeList.AppendChild(mapFile.ImportNode(newXnode, true));
+                string[] coords = lines[i].Split(';');
+                string x = coords[0];
+                string y = coords[1];
+                string z = coords[2];
+                newPoint = pointRoot.Clone();
+                newPoint.InnerXml = "<x>" + x + "</x><y>" + y + "</y><z>" + z + "</z>";
+                pointsNode.AppendChild(mapFile.ImportNode(newPoint, true));
             }
-            xList = mapRoot.SelectNodes("//SplineData/v[Name='" + param1 + "_" + param2 + "']/ApproximationPoints/i");
-            foreach (XmlNode _node in xList)
+            oldPoints = mapRoot.SelectNodes("//SplineData/v[Name='" + fromGuid + "_" + toGuid + "']/ApproximationPoints/i");
+            foreach (XmlNode oldPoint in oldPoints)
             {
-                _node.ParentNode.RemoveChild(_node);
+                oldPoint.ParentNode.RemoveChild(oldPoint);
             }
-            nodeList = mapRoot.SelectSingleNode("//SplineData/v[Name='" + param1 + "_" + param2 + "']/ApproximationPoints");
-            for (int i = 1; i < cmdParams.Length; i++)
+            pointsNode = mapRoot.SelectSingleNode("//SplineData/v[Name='" + fromGuid + "_" + toGuid + "']/ApproximationPoints");
+            for (int i = 1; i < lines.Length; i++)
             {
-                string[] _parmList = cmdParams[i].Split(';');
-                string _param1 = _parmList[0];
-                string _param2 = _parmList[1];
-                string _param3 = _parmList[2];
-                newXnode = nodeRoot.Clone();
-                newXnode.InnerXml = "<x>" + _param1 + "</x><y>" + _param2 + "</y><z>" + _param3 + "</z>";
-                nodeList.AppendChild(mapFile.ImportNode(newXnode, true));
+                string[] coords = lines[i].Split(';');
+                string x = coords[0];
+                string y = coords[1];
+                string z = coords[2];
+                newPoint = pointRoot.Clone();
+                newPoint.InnerXml = "<x>" + x + "</x><y>" + y + "</y><z>" + z + "</z>";
+                pointsNode.AppendChild(mapFile.ImportNode(newPoint, true));
             }
             // Only the flag "1" writes the route in the other direction too, with the points in
             // reverse order.
-            if (param3 == "1")
+            if (swapFlag == "1")
             {
-                xList = mapRoot.SelectNodes("//SplineData/v[Name='" + param2 + "_" + param1 + "']/ControlPoints/i");
-                foreach (XmlNode _node in xList)
+                oldPoints = mapRoot.SelectNodes("//SplineData/v[Name='" + toGuid + "_" + fromGuid + "']/ControlPoints/i");
+                foreach (XmlNode oldPoint in oldPoints)
                 {
-                    _node.ParentNode.RemoveChild(_node);
+                    oldPoint.ParentNode.RemoveChild(oldPoint);
                 }
-                nodeList = mapRoot.SelectSingleNode("//SplineData/v[Name='" + param2 + "_" + param1 + "']/ControlPoints");
-                for (int i = cmdParams.Length - 1; i >= 1; i--)
+                pointsNode = mapRoot.SelectSingleNode("//SplineData/v[Name='" + toGuid + "_" + fromGuid + "']/ControlPoints");
+                for (int i = lines.Length - 1; i >= 1; i--)
                 {
-                    string[] _parmList = cmdParams[i].Split(';');
-                    string _param1 = _parmList[0];
-                    string _param2 = _parmList[1];
-                    string _param3 = _parmList[2];
-                    newXnode = nodeRoot.Clone();
-                    newXnode.InnerXml = "<x>" + _param1 + "</x><y>" + _param2 + "</y><z>" + _param3 + "</z>";
-                    nodeList.AppendChild(mapFile.ImportNode(newXnode, true));
+                    string[] coords = lines[i].Split(';');
+                    string x = coords[0];
+                    string y = coords[1];
+                    string z = coords[2];
+                    newPoint = pointRoot.Clone();
+                    newPoint.InnerXml = "<x>" + x + "</x><y>" + y + "</y><z>" + z + "</z>";
+                    pointsNode.AppendChild(mapFile.ImportNode(newPoint, true));
                 }
-                xList = mapRoot.SelectNodes("//SplineData/v[Name='" + param2 + "_" + param1 + "']/ApproximationPoints/i");
-                foreach (XmlNode _node in xList)
+                oldPoints = mapRoot.SelectNodes("//SplineData/v[Name='" + toGuid + "_" + fromGuid + "']/ApproximationPoints/i");
+                foreach (XmlNode oldPoint in oldPoints)
                 {
-                    _node.ParentNode.RemoveChild(_node);
+                    oldPoint.ParentNode.RemoveChild(oldPoint);
                 }
-                nodeList = mapRoot.SelectSingleNode("//SplineData/v[Name='" + param2 + "_" + param1 + "']/ApproximationPoints");
-                for (int i = cmdParams.Length - 1; i >= 1; i--)
+                pointsNode = mapRoot.SelectSingleNode("//SplineData/v[Name='" + toGuid + "_" + fromGuid + "']/ApproximationPoints");
+                for (int i = lines.Length - 1; i >= 1; i--)
                 {
-                    string[] _parmList = cmdParams[i].Split(';');
-                    string _param1 = _parmList[0];
-                    string _param2 = _parmList[1];
-                    string _param3 = _parmList[2];
-                    newXnode = nodeRoot.Clone();
-                    newXnode.InnerXml = "<x>" + _param1 + "</x><y>" + _param2 + "</y><z>" + _param3 + "</z>";
-                    nodeList.AppendChild(mapFile.ImportNode(newXnode, true));
+                    string[] coords = lines[i].Split(';');
+                    string x = coords[0];
+                    string y = coords[1];
+                    string z = coords[2];
+                    newPoint = pointRoot.Clone();
+                    newPoint.InnerXml = "<x>" + x + "</x><y>" + y + "</y><z>" + z + "</z>";
+                    pointsNode.AppendChild(mapFile.ImportNode(newPoint, true));
                 }
             }
             mapFile.Save(AnnoMods + @"\[Map] 000\data\graphics\ui\3d_objects\world_map\world_map_01.xml");
@@ -887,9 +880,9 @@ namespace WatchDog
                     File.Delete("WD.go");
                     // The caller should write WD.cmd completely before creating WD.go, because it
                     // is read as soon as WD.go appears.
-                    string[] PD_commands = File.ReadAllLines("WD.cmd");
+                    string[] commands = File.ReadAllLines("WD.cmd");
                     File.Delete("WD.cmd");
-                    Process(PD_commands); 
+                    Process(commands); 
                 }
                 // Polls every 500 ms, so a command can wait up to half a second before it starts.
                 Thread.Sleep(500);
