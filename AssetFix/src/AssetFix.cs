@@ -158,7 +158,6 @@ namespace AssetFix
                             v.SelectSingleNode("//Id").InnerText = ID.ToString();
                             ID++;
 
-                            XmlDocument xmlTemp = new XmlDocument();
                             //special flags for all cities..
                             if (firstSpecialFlagFound == 0)
                             {
@@ -539,14 +538,14 @@ namespace AssetFix
         */
         static void Main(string[] args)
         {
-            AssetFix Program = new AssetFix();
+            AssetFix instance = new AssetFix();
             if (args.Length == 1 && args[0].Equals("-h"))
             {
-                Program.LongHelp();
+                instance.LongHelp();
             }
             else if (args.Length == 2 && args[0].Equals("-x"))
             {
-                Program.Extract(args[1]);
+                instance.Extract(args[1]);
             }
             else if (args.Length == 5 && args[1].Equals("-w"))
             {
@@ -580,7 +579,7 @@ namespace AssetFix
             }
             else if (args.Length < 3)
             {
-                Program.ShortHelp();
+                instance.ShortHelp();
             }
 
 
@@ -644,7 +643,6 @@ namespace AssetFix
                     {
                         string fileBase = file[0];
                         xmlTargetBasic.Load(fileBase);
-                        XmlNode rootTargetBasic = xmlTargetBasic.DocumentElement;
                         FixFile(xmlTargetBasic, xmlPartial, targetFile);
                         Console.WriteLine("done.");
                         // Later steps load the repaired output in place of the original input. The
@@ -694,7 +692,6 @@ namespace AssetFix
                 xmldCanonicalAsset.Load(new StringReader(xmlstr));
                 XmlNode rootCanonicalAssetValues = xmldCanonicalAsset.DocumentElement.SelectSingleNode("//Asset/Values");
 
-                XDocument xtemp0 = xmldPropertiesDefaultValues.ToXDocument();
                 XDocument xcanonical = xmldCanonicalAsset.ToXDocument();
 
 
@@ -789,9 +786,6 @@ namespace AssetFix
                 // base asset.
                 if (xp.Length != 0 && !xp.Contains("BaseAssetGUID")) {
                     
-                    //fix is the source to work on
-                    XmlNode xmlfrootNode = xmlfroot.SelectSingleNode(xp);
-
                     //if this part of the asset does not exists in the basic > create
                     if (xmlbroot.SelectSingleNode(xp) == null)
                     {
@@ -865,16 +859,16 @@ namespace AssetFix
                                 }
                             }
                         }
-                        XmlNode xmlfrootNode0 = xmlfroot.SelectSingleNode(xp);
+                        XmlNode xmlfrootNode = xmlfroot.SelectSingleNode(xp);
                         // The base leaf is swapped for a new element that holds only the fix
                         // file's text. Any attributes on the old leaf are not carried over. Any
                         // failure here, for example a missing parent, is ignored and that path is
                         // skipped.
-                        XmlNode xmlfrootNode1 = xmlBaseFile.CreateElement(xmlfrootNode0.Name);
-                        xmlfrootNode1.InnerText = xmlfrootNode0.InnerText;
+                        XmlNode xmlbNewNode = xmlBaseFile.CreateElement(xmlfrootNode.Name);
+                        xmlbNewNode.InnerText = xmlfrootNode.InnerText;
                         XmlNode xnp = xmlbroot.SelectSingleNode(node);
                         XmlNode xnp2 = xnp.SelectSingleNode(splitpath[splitpath.Length - 1]);
-                        xnp.ReplaceChild(xmlfrootNode1, xnp2);
+                        xnp.ReplaceChild(xmlbNewNode, xnp2);
                         
                     }
                     catch
@@ -1010,14 +1004,13 @@ namespace AssetFix
 
             Console.Write("formatting assets...");
 
-            string target = file;
             try
             {
-                xmlTargetFile.Load(target);
+                xmlTargetFile.Load(file);
             }
             catch
             {
-                Console.WriteLine("Fixer error " + target);
+                Console.WriteLine("Fixer error " + file);
                 System.Environment.Exit(2);
             }
 
@@ -1106,16 +1099,16 @@ namespace AssetFix
             // Every target must have an Asset/Template, or this line throws.
             string xmlAssetTemplate = rootTargetFile.SelectSingleNode("//Asset/Template").InnerText;
 
-            //add 6th Cost element
+            //add an Ingredient to each of the first six Cost items
             for (int i = 1; i <= 6; i++)
             {
-                XmlNode sixthElement = rootTargetFile.SelectSingleNode("//Cost/Costs/Item[" + i + "]");
-                if (sixthElement != null)
+                XmlNode costItem = rootTargetFile.SelectSingleNode("//Cost/Costs/Item[" + i + "]");
+                if (costItem != null)
                 {
-                    XmlNode VecEl = sixthElement.SelectSingleNode("VectorElement");
+                    XmlNode VecEl = costItem.SelectSingleNode("VectorElement");
                     if (VecEl != null)
                     {
-                        sixthElement.RemoveChild(VecEl);
+                        costItem.RemoveChild(VecEl);
                     }
 
                     XmlNode xmlIngredientElement = xmlTargetFile.CreateElement("Ingredient");
@@ -1137,14 +1130,14 @@ namespace AssetFix
 
                     // An existing Ingredient is never replaced. The new one is added only when the
                     // item has none.
-                    if (sixthElement.SelectSingleNode("Ingredient") == null)
+                    if (costItem.SelectSingleNode("Ingredient") == null)
                     {
-                        sixthElement.AppendChild(xmlIngredientElement);
+                        costItem.AppendChild(xmlIngredientElement);
                     }
                 }
 
             }
-            xmlTargetFile.Save(target);
+            xmlTargetFile.Save(file);
 
             Console.WriteLine("done.");
             return 0;
@@ -1163,15 +1156,15 @@ namespace AssetFix
             XmlDocument xmlDefaultProperties = new XmlDocument();
             xmlDefaultProperties.Load(source);
 
-            XmlNodeList testNodes = xmlDefaultProperties.DocumentElement.SelectNodes("//*");
+            XmlNodeList propertyNodes = xmlDefaultProperties.DocumentElement.SelectNodes("//*");
             List<string> splitprop = new List<string>();
 
             Console.Write("reading properties file...");
-            foreach (XmlNode tenNode in testNodes) 
+            foreach (XmlNode propertyNode in propertyNodes) 
                 {
-                    if (tenNode.InnerText.Equals("0"))
+                    if (propertyNode.InnerText.Equals("0"))
                     {
-                        splitprop.Add(tenNode.Name);
+                        splitprop.Add(propertyNode.Name);
                     }
                 }
 
