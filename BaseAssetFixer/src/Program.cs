@@ -441,7 +441,7 @@ namespace BaseAssetFixer
                 (!modtool_language.Equals("none") && !File.Exists($"{modtool_root}\\{modtool_language}")))
 
             {
-                if (Directory.Exists($"{modtool_root}"))
+                if (Directory.Exists(modtool_root))
                 {
                     src_folder = @".\";
                     Console.WriteLine("Game folder:   " + modtool_root);
@@ -450,7 +450,7 @@ namespace BaseAssetFixer
                     Console.Write($"extracting from RDA file(s)...");
                     // The filter is a semicolon-separated list of archive paths. The last entry is
                     // only a prefix ("texts_"), so texts files for every language are extracted.
-                    instance.rdaExtract($"{modtool_root}", $"data/config/export/main/asset/properties.xml;data/config/export/main/asset/templates.xml;data/config/export/main/asset/assets.xml;data/config/gui/texts_", $"{moddir}");
+                    instance.rdaExtract(modtool_root, $"data/config/export/main/asset/properties.xml;data/config/export/main/asset/templates.xml;data/config/export/main/asset/assets.xml;data/config/gui/texts_", moddir);
                     Console.WriteLine("done.");
 
                 }
@@ -501,8 +501,6 @@ namespace BaseAssetFixer
             string sourcefile = $"{src_folder}assets.xml";
             xmlSource.Load(sourcefile);
 
-            XmlNode rootSource = xmlSource.DocumentElement;
-
             // Writes files into modtool_out, plus the BaseAssetGUID subfolder for assets that
             // inherit. The file lists that follow are taken only after this step.
             extract_assets(xmlSource, modtool_extract_guids); //process 1st level
@@ -515,7 +513,6 @@ namespace BaseAssetFixer
 
             XmlDocument xmlProperties = new XmlDocument();
             XmlDocument xmlTemplates = new XmlDocument();
-            XmlDocument xmlBase = new XmlDocument();
             xmlProperties.Load($"{src_folder}properties.xml");
             xmlTemplates.Load($"{src_folder}templates.xml");
             XmlNode template_rootNode = xmlTemplates.DocumentElement;
@@ -546,13 +543,11 @@ namespace BaseAssetFixer
                     // file, so the rebuilt file stays a valid replacement patch.
                     string baseAssetString = "<ModOps><ModOp GUID='" + xmlFixFileGUID + "' Type='Replace' Path ='/'><Asset><Template>" + xmlTemplate + "</Template><Values></Values></Asset></ModOp></ModOps>";
                     xmlBaseFile.Load(new StringReader(baseAssetString));
-                    XmlNode values_baseAsset = xmlBaseFile.DocumentElement.SelectSingleNode("//Asset/Values");
 
                     // merge complete with xml and use xml when done
 
-                    var _DocX = xmlProperties.ToXDocument();
-                    var _DocY = xmlBaseFile.ToXDocument();
-                    var target_Values = _DocY.Descendants("Values").FirstOrDefault();
+                    var xBaseFile = xmlBaseFile.ToXDocument();
+                    var target_Values = xBaseFile.Descendants("Values").FirstOrDefault();
 
                     // Throws if templates.xml has no Template with this Name. Every fixlist name
                     // must therefore exist there.
@@ -561,7 +556,7 @@ namespace BaseAssetFixer
                     // Values, giving the full set of groups the template defines.
                     target_Values.Add(values_BaseAssetProperties.Nodes());
 
-                    xmlBaseFile = _DocY.ToXmlDocument();
+                    xmlBaseFile = xBaseFile.ToXmlDocument();
                     // For each property group, adds every default child from properties.xml
                     // DefaultValues that the group does not already contain. Children taken from
                     // the template keep their values.
@@ -606,12 +601,11 @@ namespace BaseAssetFixer
                     // Files whose path contains "PaMSy" are skipped in this pass.
                     if (fixfile.Contains("PaMSy") == false)
                     {
-                        string basefixfilename = fixfile;
                         string fixfile_strip = Path.GetFileName(fixfile);
                         string target = modtool_out + "\\" + fixfile_strip;
                         XmlDocument xmlfixfile = new XmlDocument();
                         XmlDocument xmlfixfile2 = new XmlDocument();
-                        xmlfixfile.Load(basefixfilename);
+                        xmlfixfile.Load(fixfile);
 
                         XmlNode fixparent = xmlfixfile.DocumentElement.SelectSingleNode("//Asset/BaseAssetGUID");
                         if (fixparent != null)
@@ -626,7 +620,6 @@ namespace BaseAssetFixer
                                 outputFixer(fixfile_strip, filenum2.ToString(), basefiles.Length.ToString());
                                 string fixfile_basefile = basefiles2[0];
                                 xmlfixfile2.Load(fixfile_basefile);
-                                XmlNode xmlRoot = xmlfixfile2.DocumentElement;
                                 // The parent file's content becomes the base and the child's
                                 // values override it. The result is written to the top-level
                                 // folder under the child's file name.
@@ -740,17 +733,16 @@ namespace BaseAssetFixer
                                     {
                                         // Strips the position predicate, because CreateElement
                                         // does not accept "Item[2]" as a name.
-                                        string bugfixer = nodelevels[i];
-                                        bugfixer = bugfixer.Split('[')[0];
-                                        XmlNode bugfixernode = xmlBaseFile.CreateElement(bugfixer);
-                                        previousNode.AppendChild(bugfixernode);
+                                        string elementName = nodelevels[i].Split('[')[0];
+                                        XmlNode newElement = xmlBaseFile.CreateElement(elementName);
+                                        previousNode.AppendChild(newElement);
                                         try
                                         {
-                                            currentNode = previousNode.SelectSingleNode(bugfixer + "[last()]");
+                                            currentNode = previousNode.SelectSingleNode(elementName + "[last()]");
                                         }
                                         catch
                                         {
-                                            Console.WriteLine(bugfixer + "[last()]");
+                                            Console.WriteLine(elementName + "[last()]");
                                         }
                                     }
                                     previousNode = currentNode;
@@ -819,10 +811,10 @@ namespace BaseAssetFixer
             // matches the asset even after a parent's file was used as the base.
             string xmlGUID = xmlRoot.SelectSingleNode("//Standard/GUID").InnerText;
 
-            XmlAttribute xmlAttributeType = xmlBaseFile.CreateAttribute("GUID");
-            xmlAttributeType.Value = xmlGUID;
+            XmlAttribute xmlAttributeGUID = xmlBaseFile.CreateAttribute("GUID");
+            xmlAttributeGUID.Value = xmlGUID;
             xmlRoot = xmlBaseFile.SelectSingleNode("//ModOps/ModOp");
-            xmlRoot.Attributes.SetNamedItem(xmlAttributeType);
+            xmlRoot.Attributes.SetNamedItem(xmlAttributeGUID);
 
             xmlBaseFile.Save(xmlTarget);
             return;
@@ -1171,14 +1163,13 @@ namespace BaseAssetFixer
                     outputFixer("Formatting...", filenum.ToString(), oFiles.Length.ToString());
                 }
                 filenum++;
-                string templateFileName = oFile;
                 try
                 {
-                    xmlTargetFile.Load(templateFileName);
+                    xmlTargetFile.Load(oFile);
                 }
                 catch
                 {
-                    Console.WriteLine("Fixer error " + templateFileName);
+                    Console.WriteLine("Fixer error " + oFile);
                     Environment.Exit(2);
                 }
                 XmlNode root = xmlTargetFile.DocumentElement;
@@ -1261,7 +1252,7 @@ namespace BaseAssetFixer
                 XmlNode xmlRegion = xmlTargetFile.SelectSingleNode("//Building/AssociatedRegions");
                 // Read before the file may be moved, because it names the template folder used
                 // with -t.
-                string xmlAsset = xmlTargetFile.SelectSingleNode("//Asset/Template").InnerText;
+                string xmlTemplate = xmlTargetFile.SelectSingleNode("//Asset/Template").InnerText;
                 // Covers Item[1] to Item[6], matching the six entries in each components array.
                 for (int i = 1; i <= 6; i++)
                 {
@@ -1299,7 +1290,7 @@ namespace BaseAssetFixer
                         }
                     }
                 }
-                xmlTargetFile.Save(templateFileName);
+                xmlTargetFile.Save(oFile);
 
                 // Copies this file's ModOp into the shared collection saved as collection.xml at
                 // the end.
@@ -1313,8 +1304,8 @@ namespace BaseAssetFixer
                 // Runs after the save, so the file is moved with its formatting applied.
                 if (modtool_templates == true)
                 {
-                    Directory.CreateDirectory(modtool_out + "\\" + xmlAsset);
-                    File.Move(templateFileName, modtool_out + "\\" + xmlAsset + "\\" + Path.GetFileName(templateFileName));
+                    Directory.CreateDirectory(modtool_out + "\\" + xmlTemplate);
+                    File.Move(oFile, modtool_out + "\\" + xmlTemplate + "\\" + Path.GetFileName(oFile));
                 }
             }
             Console.WriteLine($"done.");
@@ -1379,14 +1370,9 @@ namespace BaseAssetFixer
                 string infile = $@"{rda}\maindata\data" + i.ToString() + ".rda";
                 if (File.Exists(infile))
                 {
-                    string projectFolder = Directory.GetCurrentDirectory();
-                    string destFolder = Path.Combine(output, @"");
+                    Directory.CreateDirectory(output);
 
-                    string rdaFile = Path.GetFileName(infile);
-
-                    Directory.CreateDirectory(@destFolder);
-
-                    ModTool.RDAFileExtension.ExtractAll(infile, @destFolder, filter, true);
+                    ModTool.RDAFileExtension.ExtractAll(infile, output, filter, true);
                     if (File.Exists($@"{output}\assets.xml") && File.Exists($@"{output}\properties.xml") && File.Exists($@"{output}\templates.xml") && File.Exists($@"{output}\texts_english.xml"))
                     {
                         break;
