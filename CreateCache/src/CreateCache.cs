@@ -711,13 +711,11 @@ namespace CreateCache
 			DirectoryInfo di = new DirectoryInfo(@"..\EditorFiles\_tAll");
 			string[] files = di.GetFiles("*.xml").Select(file => file.FullName).ToArray();
 
-			int i = 0;
 			foreach (string file in files)
 			{
 				
 				xOrig.Load(file);
 				integrate(xOrig,false);
-				i++;
 			}
 		}
 
@@ -747,7 +745,7 @@ namespace CreateCache
 
 					try
 					{
-						this_author = Array.Find(File.ReadAllLines(mod_tmp + @"\modinfo.Json"), (string ele) => ele.Contains("CreatorName"));
+						this_author = Array.Find(File.ReadAllLines(mod_tmp + @"\modinfo.json"), (string ele) => ele.Contains("CreatorName"));
 						// Expects a line like "CreatorName": "X", so the fourth quote-separated
 						// piece is the name.
 						this_author = this_author.Split('"')[3];
@@ -791,8 +789,6 @@ namespace CreateCache
 					// COPY mod
 					DirectoryInfo dataDir = new DirectoryInfo(mod_tmp + @"\data");
 					DirectoryInfo[] Dir = dataDir.GetDirectories();
-					string[] Dira = Dir.Select(file => file.Name).ToArray();
-					string[] Dirb = Dir.Select(file => file.FullName).ToArray();
 					foreach (DirectoryInfo d in Dir)
 					{
 						if (d.Name != "config")
@@ -891,11 +887,7 @@ namespace CreateCache
 
 			XmlDocument xTarget = new XmlDocument();
 			XmlDocument xRef = new XmlDocument();
-			XmlElement rootNodeRef;
-			XmlElement rootNodeTarget;
 			XmlNode Asset = null;
-
-			rootNodeTarget = xTarget.DocumentElement;
 
 			string[] fitting_Files = Directory.GetFiles(@"..\EditorFiles\_tAll", guid + " [*.xml");
 
@@ -903,8 +895,6 @@ namespace CreateCache
 			{
 				string currentFile = fitting_Files[0];
 				xRef.Load(currentFile);
-
-				rootNodeRef = xRef.DocumentElement;
 
 
 				string xmlComplete;
@@ -971,12 +961,12 @@ namespace CreateCache
 			{
 				// ich hatte mal ein fall wo zwei asset nodes existierten - habe jetzt einen klon gezogen
 					XmlNode premod = n.CloneNode(true);
-					XmlNode file;
+					XmlNode node;
 
 				// GUID
-					if ((file = premod.SelectSingleNode("Values/Standard/GUID")) != null)
+					if ((node = premod.SelectSingleNode("Values/Standard/GUID")) != null)
 					{
-						guid = file.InnerText;
+						guid = node.InnerText;
 
 						if (!guidsCache.Contains(guid))
 						{
@@ -993,9 +983,9 @@ namespace CreateCache
 					// completeAssetNode is never assigned in this method, so premod always becomes
 					// n below.
 					XmlNode completeAssetNode = null;
-					if ((file = premod.SelectSingleNode("Template")) != null)
+					if ((node = premod.SelectSingleNode("Template")) != null)
 					{
-						template = file.InnerText;
+						template = node.InnerText;
 					}
 					else
 					{
@@ -1025,9 +1015,9 @@ namespace CreateCache
 					{
 						icon = System.IO.Path.GetFullPath("..") + "\\res\\icon_pool.png";
 					}
-					else if((file = premod.SelectSingleNode("Values/Standard/IconFilename")) != null)
+					else if((node = premod.SelectSingleNode("Values/Standard/IconFilename")) != null)
 					{
-						icon = System.IO.Path.GetFullPath("..") + "\\modgraphics\\" + file.InnerText.Replace('/','\\');
+						icon = System.IO.Path.GetFullPath("..") + "\\modgraphics\\" + node.InnerText.Replace('/','\\');
 
 					}
 
@@ -1035,9 +1025,9 @@ namespace CreateCache
 
 
 					//ModToolProductionChain:
-					if ((file = premod.SelectSingleNode("ModTool/ModToolProductionChain")) != null)
+					if ((node = premod.SelectSingleNode("ModTool/ModToolProductionChain")) != null)
 					{
-						prodchain = file.InnerText;
+						prodchain = node.InnerText;
 						iconCache.Add(prodchain + "->" + icon);
 					}
 
@@ -1045,48 +1035,48 @@ namespace CreateCache
 
 
 					// NAME
-					if ((file = premod.SelectSingleNode("Values/Skin/SkinName")) != null)
+					if ((node = premod.SelectSingleNode("Values/Skin/SkinName")) != null)
 					{
-						textCache.Add(guid + "->" + translate(file.InnerText));
+						textCache.Add(guid + "->" + translate(node.InnerText));
 
 
 					}
 
 					// DESCRIPTION
 
-					if ((file = premod.SelectSingleNode("Values/Skin/SkinDescription")) != null)
+					if ((node = premod.SelectSingleNode("Values/Skin/SkinDescription")) != null)
 					{
-						textCache.Add(file.InnerText + "->" + translate(file.InnerText));
+						textCache.Add(node.InnerText + "->" + translate(node.InnerText));
 
 
 					}
 
-					if ((file = premod.SelectSingleNode("Values/Building/AssociatedRegions")) != null)
+					if ((node = premod.SelectSingleNode("Values/Building/AssociatedRegions")) != null)
 					{
-						regionsCache.Add(guid + "->" + file.InnerText);
+						regionsCache.Add(guid + "->" + node.InnerText);
 					}
-					if ((file = premod.SelectSingleNode("Values/Product/AssociatedRegion")) != null)
+					if ((node = premod.SelectSingleNode("Values/Product/AssociatedRegion")) != null)
 					{
-						regionsCache.Add(guid + "->" + file.InnerText);
+						regionsCache.Add(guid + "->" + node.InnerText);
 					}
 
 
 
-					if ((file = premod.SelectSingleNode("Values/FactoryBase/FactoryOutputs/Item/Product")) != null && !unsupported.Contains(guid))
+					if ((node = premod.SelectSingleNode("Values/FactoryBase/FactoryOutputs/Item/Product")) != null && !unsupported.Contains(guid))
 					{
 
-						if (outCacheDict.ContainsKey(file.InnerText))
+						if (outCacheDict.ContainsKey(node.InnerText))
 						{
 							// The joined string is split, so "123" is added even when "1234"
 							// is already listed.
-							if (!outCacheDict[file.InnerText].Split(';').Contains(guid))
+							if (!outCacheDict[node.InnerText].Split(';').Contains(guid))
 							{
-								outCacheDict[file.InnerText] += ";" + guid;
+								outCacheDict[node.InnerText] += ";" + guid;
 							}
 						}
 						else
 						{
-							outCacheDict[file.InnerText] = guid;
+							outCacheDict[node.InnerText] = guid;
 						}
 
 					}
@@ -1094,32 +1084,32 @@ namespace CreateCache
 
 					// Only the first two factory inputs are recorded; saveCache also translates
 					// only two entries of each list.
-					if ((file = premod.SelectSingleNode("Values/FactoryBase/FactoryInputs/Item[1]/Product")) != null && !unsupported.Contains(guid))
+					if ((node = premod.SelectSingleNode("Values/FactoryBase/FactoryInputs/Item[1]/Product")) != null && !unsupported.Contains(guid))
 					{
 						if (inCacheDict.ContainsKey(guid))
 						{
-							if (!inCacheDict[guid].Split(';').Contains(file.InnerText))
+							if (!inCacheDict[guid].Split(';').Contains(node.InnerText))
 							{
-								inCacheDict[guid] += ";" + file.InnerText;
+								inCacheDict[guid] += ";" + node.InnerText;
 							}
 						}
 						else
 						{
-							inCacheDict[guid] = file.InnerText;
+							inCacheDict[guid] = node.InnerText;
 						}
 					}
-					if ((file = premod.SelectSingleNode("Values/FactoryBase/FactoryInputs/Item[2]/Product")) != null && !unsupported.Contains(guid))
+					if ((node = premod.SelectSingleNode("Values/FactoryBase/FactoryInputs/Item[2]/Product")) != null && !unsupported.Contains(guid))
 					{
 						if (inCacheDict.ContainsKey(guid))
 						{
-							if (!inCacheDict[guid].Split(';').Contains(file.InnerText))
+							if (!inCacheDict[guid].Split(';').Contains(node.InnerText))
 							{
-								inCacheDict[guid] += ";" + file.InnerText;
+								inCacheDict[guid] += ";" + node.InnerText;
 							}
 						}
 						else
 						{
-							inCacheDict[guid] = file.InnerText;
+							inCacheDict[guid] = node.InnerText;
 						}
 					}
 					
@@ -1209,12 +1199,12 @@ namespace CreateCache
 					string currentauthor = this_author;
 
 					// Only assets that reference a base asset get this early save to _tAll, made
-					// before the author tag is added. The saves below write the same file again.
+					// before the author tag is added. The saves below write the same node again.
 					if (xTarget.SelectSingleNode("//BaseAssetGUID") != null)
 					{
 						xTarget.Save("..\\EditorFiles\\_tAll\\" + filename);
 					}
-					//global file for tmg
+					//global node for tmg
 						
 					try
 					{
@@ -1280,10 +1270,10 @@ namespace CreateCache
 						xTarget.Save("..\\EditorFiles\\_tAll\\" + filename);
 				}
 				catch { Console.WriteLine(@"..\EditorFiles\_tAll\" + filename); }
-				//specific file for tmg
+				//specific node for tmg
 				if (filepath != "")
 				{
-					// A failed save prints the file name, and the document's other assets go on.
+					// A failed save prints the node name, and the document's other assets go on.
 					try
 					{
 						xTarget.Save(filepath + filename);
@@ -1347,8 +1337,8 @@ namespace CreateCache
 				// Only the first ModOp of each file is taken into the collection.
 				XmlNode ModOp = xLoad.DocumentElement.SelectSingleNode("//ModOp");
 
-				XmlNode newModOpSun = xTarget.ImportNode(ModOp, true);
-				rootNode.AppendChild(newModOpSun);
+				XmlNode importedModOp = xTarget.ImportNode(ModOp, true);
+				rootNode.AppendChild(importedModOp);
 				i++;
 				//Menu only
 				XmlNode template = xLoad.SelectSingleNode("//Asset/Template");
